@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Threading.Tasks;
@@ -63,6 +64,32 @@ namespace Tests
             else key.SetValue(name, value);
         }
 
+        private static readonly string StandIn =
+            Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/GameTurbo"));
+
+        /// <summary>
+        /// Runs the body with Start naming the given file, then stops every utility it started.
+        /// </summary>
+        private static void WithLaunch(string start, Action body)
+        {
+            try
+            {
+                WithKey(start, null, body);
+            }
+            finally
+            {
+                foreach (var process in Process.GetProcessesByName("GameTurbo"))
+                {
+                    process.Kill();
+                    process.WaitForExit();
+                }
+            }
+        }
+        private static string CommandLine(object id)
+        {
+            return File.ReadAllText("/proc/" + id + "/cmdline");
+        }
+
         private static string SignalFolder(Environment.SpecialFolder root)
         {
             var folder = Path.Combine(Environment.GetFolderPath(root), "ASUS", "GameFirst", "signal");
@@ -82,6 +109,42 @@ namespace Tests
         {
             WithKey(null, "1.0.0", () => Assert.Equal("1.0.0", Wait(plugin.getVersion)[0]));
             WithKey("/any/path", null, () => Assert.Equal(new object[] { null, null }, Wait(plugin.getVersion)));
+        }
+
+        [Fact]
+        public void StartLaunchesUtilityWithArgs()
+        {
+            WithLaunch(StandIn, () =>
+            {
+                plugin.start("/a");
+                var found = Wait(plugin.isStart);
+                Assert.Equal(1, found[0]);
+                Assert.Contains("/a", CommandLine(found[1]));
+            });
+        }
+
+        [Fact]
+        public void StartWithMissingFileLaunchesNothing()
+        {
+            WithLaunch("/no/such/GameTurbo", () =>
+            {
+                plugin.start("/a");
+                Assert.Equal(new object[] { 0, 0 }, Wait(plugin.isStart));
+            });
+        }
+
+        [Fact]
+        public void OpenWindowLaunchesOnlyWhenNoneRuns()
+        {
+            WithLaunch(StandIn, () =>
+            {
+                plugin.openWindow("settings");
+                var found = Wait(plugin.isStart);
+                Assert.Equal(1, found[0]);
+                Assert.Contains("/settings", CommandLine(found[1]));
+                plugin.openWindow("other");
+                Assert.Equal(found, Wait(plugin.isStart));
+            });
         }
 
         [Fact]
