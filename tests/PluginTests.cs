@@ -85,9 +85,15 @@ namespace Tests
                 }
             }
         }
-        private static string CommandLine(object id)
+        /// <summary>
+        /// Asserts that isStart reports one utility whose command line holds arg, and gives the report.
+        /// </summary>
+        private object[] AssertOneRunning(string arg)
         {
-            return File.ReadAllText("/proc/" + id + "/cmdline");
+            var found = Wait(plugin.isStart);
+            Assert.Equal(1, found[0]);
+            Assert.Contains(arg, File.ReadAllText("/proc/" + found[1] + "/cmdline"));
+            return found;
         }
 
         private static string SignalFolder(Environment.SpecialFolder root)
@@ -117,9 +123,7 @@ namespace Tests
             WithLaunch(StandIn, () =>
             {
                 plugin.start("/a");
-                var found = Wait(plugin.isStart);
-                Assert.Equal(1, found[0]);
-                Assert.Contains("/a", CommandLine(found[1]));
+                AssertOneRunning("/a");
             });
         }
 
@@ -139,9 +143,7 @@ namespace Tests
             WithLaunch(StandIn, () =>
             {
                 plugin.openWindow("settings");
-                var found = Wait(plugin.isStart);
-                Assert.Equal(1, found[0]);
-                Assert.Contains("/settings", CommandLine(found[1]));
+                var found = AssertOneRunning("/settings");
                 plugin.openWindow("other");
                 Assert.Equal(found, Wait(plugin.isStart));
             });
