@@ -47,10 +47,12 @@ namespace overwolf.plugins
         {
             try
             {
-                var key = Registry.LocalMachine.OpenSubKey(REG_PATH_GF);
-                if (key?.GetValue(REG_FIELD_START) != null)
+                using (var key = Registry.LocalMachine.OpenSubKey(REG_PATH_GF))
                 {
-                    return true;
+                    if (key?.GetValue(REG_FIELD_START) != null)
+                    {
+                        return true;
+                    }
                 }
             }
             catch { }
@@ -65,8 +67,11 @@ namespace overwolf.plugins
         /// </summary>
         public void start(string args = null)
         {
-            var key = Registry.LocalMachine.OpenSubKey(REG_PATH_GF);
-            var strFolderPath = key?.GetValue(REG_FIELD_START).ToString();
+            string strFolderPath;
+            using (var key = Registry.LocalMachine.OpenSubKey(REG_PATH_GF))
+            {
+                strFolderPath = key?.GetValue(REG_FIELD_START)?.ToString();
+            }
             if (strFolderPath == null || !File.Exists(strFolderPath)) return;
             // The runas verb requests elevation, so the user may see a consent prompt. If it is
             // declined, Process.Start throws to the caller.
@@ -120,9 +125,11 @@ namespace overwolf.plugins
             {
                 try
                 {
-                    var key = Registry.LocalMachine.OpenSubKey(REG_PATH_GF);
-                    // Reports null when the key or its Version value is missing.
-                    callback(key?.GetValue("Version").ToString());
+                    using (var key = Registry.LocalMachine.OpenSubKey(REG_PATH_GF))
+                    {
+                        // Reports null when the key or its Version value is missing.
+                        callback(key?.GetValue("Version").ToString());
+                    }
                 }
                 catch (Exception)
                 {
@@ -137,9 +144,9 @@ namespace overwolf.plugins
             {
                 try
                 {
-                    // Boot time is now minus the milliseconds since system start. Both dates are
-                    // sent as MM/dd/yyyy whatever the user's locale.
-                    DateTime bootTime = DateTime.Now.AddMilliseconds(-Environment.TickCount);
+                    // Boot time is now minus the time since system start, read from the 64-bit
+                    // timestamp counter. Both dates are sent as MM/dd/yyyy whatever the user's locale.
+                    DateTime bootTime = DateTime.Now.AddSeconds(-(double)Stopwatch.GetTimestamp() / Stopwatch.Frequency);
                     callback(bootTime.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture), DateTime.Now.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture));
                 }
                 catch (Exception)
