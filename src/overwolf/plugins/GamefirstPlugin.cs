@@ -4,11 +4,9 @@ using System.Threading.Tasks;
 using System.Diagnostics;
 using Microsoft.Win32;
 using MileDex.Lib;
-using System.Security.Principal;
 using GameTurbo;
 using GameTurbo.Helpers;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Globalization;
 
 namespace overwolf.plugins
