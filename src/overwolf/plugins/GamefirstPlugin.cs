@@ -65,17 +65,17 @@ namespace overwolf.plugins
         /// </summary>
         public void start(string args = null)
         {
-            string strFolderPath;
+            string exePath;
             using (var key = Registry.LocalMachine.OpenSubKey(REG_PATH_GF))
             {
-                strFolderPath = key?.GetValue(REG_FIELD_START)?.ToString();
+                exePath = key?.GetValue(REG_FIELD_START)?.ToString();
             }
-            if (strFolderPath == null || !File.Exists(strFolderPath)) return;
+            if (exePath == null || !File.Exists(exePath)) return;
             // The runas verb requests elevation, so the user may see a consent prompt. If it is
             // declined, Process.Start throws to the caller.
             Process.Start(new ProcessStartInfo()
             {
-                FileName = strFolderPath,
+                FileName = exePath,
                 Arguments = args,
                 Verb = "runas"
             });
