@@ -93,7 +93,7 @@ namespace overwolf.plugins
                 try
                 {
                     var processes = Process.GetProcessesByName(PROCESS_NAME);
-                    callback(processes.Length, processes.Length > 0 ? processes[0]?.Id : 0);
+                    callback(processes.Length, processes.Length > 0 ? processes[0].Id : 0);
                 }
                 catch (Exception)
                 {
@@ -316,22 +316,22 @@ namespace overwolf.plugins
                     switch (setting)
                     {
                         case "foreground":
-                            callback?.Invoke(GHelper<ShareMemSink>.Instance.GetForegroundEnabled());
+                            callback(GHelper<ShareMemSink>.Instance.GetForegroundEnabled());
                             break;
                         case "power":
-                            callback?.Invoke(GHelper<ShareMemSink>.Instance.GetPowerEnabled());
+                            callback(GHelper<ShareMemSink>.Instance.GetPowerEnabled());
                             break;
                         case "rwin":
-                            callback?.Invoke(GHelper<ShareMemSink>.Instance.GetRWinEnabled());
+                            callback(GHelper<ShareMemSink>.Instance.GetRWinEnabled());
                             break;
                         case "no_delay":
-                            callback?.Invoke(GHelper<ShareMemSink>.Instance.GetNoDelayEnabled());
+                            callback(GHelper<ShareMemSink>.Instance.GetNoDelayEnabled());
                             break;
                     }
                 }
                 catch (Exception)
                 {
-                    callback?.Invoke(-1);
+                    callback(-1);
                 }
             });
         }
